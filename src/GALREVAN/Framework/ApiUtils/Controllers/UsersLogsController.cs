@@ -1,0 +1,75 @@
+using System;
+using System.Threading.Tasks;
+using GALREVAN.Framework.ApiUtils.Utils;
+using GALREVAN.Framework.Business;
+using GALREVAN.Framework.Common;
+using GALREVAN.Framework.Constants;
+using GALREVAN.Framework.Logging;
+using GALREVAN.Framework.Logging.Business;
+using GALREVAN.Framework.Logging.Models;
+using GALREVAN.Framework.Models;
+using GALREVAN.Identity.Business;
+using GALREVAN.Identity.Entities;
+using GALREVAN.Identity.Models.ModelFactories;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Logging;
+using Hangfire;
+
+namespace GALREVAN.Framework.ApiUtils.Controllers
+{
+    /// <summary>
+    /// Both routes map to the same action, so each request served here is reachable with or without
+    /// the api prefix.
+    /// </summary>
+    [ApiVersion("1.0")]
+    [ApiController]
+    [Route("v{api-version:apiVersion}/users")]
+    [Route("api/v{api-version:apiVersion}/users")]
+    public class UsersLogsController : ApiControllerBase
+    {
+        private readonly IUserService _userService;
+        private readonly IUserModelFactory _userModelFactory;
+        private readonly IIdentityEmail _emailIdentity;
+        private readonly ILoggingService _loggingService;
+        private readonly ILogService _logService;
+
+        public UsersLogsController(IUserService userService, IUserModelFactory userModelFactory, IIdentityEmail emailIdentity, ILoggingService loggingService, ILogService logService, IHttpRequestHelper httpRequestHelper, ILogger<UsersLogsController> logger) : base(httpRequestHelper, logger)
+        {
+            _userService = userService;
+            _userModelFactory = userModelFactory;
+            _emailIdentity = emailIdentity;
+            _loggingService = loggingService;
+            _logService = logService;
+        }
+
+
+        /// <summary>
+        ///     Get the user logs
+        /// </summary>
+        /// <param name="id">User id</param>
+        /// <param name="model">Query parameters</param>
+        [HttpGet("{id:guid}/logs")]
+        [ProducesResponseType(typeof(Pagination<LogEventDocument>), 200)]
+        public virtual async Task<IActionResult> GetUserLogs(Guid id, [FromBody] LogQueryModel model)
+        {
+            // ExecuteFunction supplies the calling user and an optional application id; its result
+            // is returned as-is.
+            var result = await ExecuteFunction(async (RequestUser actor, Guid? appId) =>
+            {
+                // An explicit application id wins; otherwise the query is scoped to the caller's
+                // own application, overwriting any value the client put in the body.
+                model.ApplicationId = appId ?? actor.ApplicationId;
+                // The route id always replaces any user filter in the body, so one request reads
+                // one user's logs only.
+                model.UserId = id.ToString();
+                // The caller is passed on so the log service receives the caller along with the
+                // query.
+                var items = await _logService.GetAllAsync(model, actor);
+                return items;
+            });
+            return result;
+        }
+    }
+}
