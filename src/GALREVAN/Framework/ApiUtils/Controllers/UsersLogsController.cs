@@ -1,21 +1,15 @@
 using System;
 using System.Threading.Tasks;
-using GALREVAN.Framework.ApiUtils.Utils;
-using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Constants;
 using GALREVAN.Framework.Logging;
 using GALREVAN.Framework.Logging.Business;
 using GALREVAN.Framework.Logging.Models;
 using GALREVAN.Framework.Models;
 using GALREVAN.Identity.Business;
-using GALREVAN.Identity.Entities;
-using GALREVAN.Identity.Models.ModelFactories;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
-using Hangfire;
 
 namespace GALREVAN.Framework.ApiUtils.Controllers
 {
@@ -29,16 +23,14 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
     [Route("api/v{api-version:apiVersion}/users")]
     public class UsersLogsController : ApiControllerBase
     {
-        private readonly IUserService _userService;
-        private readonly IUserModelFactory _userModelFactory;
+        private readonly IUserHandler _userService;
         private readonly IIdentityEmail _emailIdentity;
-        private readonly ILoggingService _loggingService;
+        private readonly ILogService _loggingService;
         private readonly ILogService _logService;
 
-        public UsersLogsController(IUserService userService, IUserModelFactory userModelFactory, IIdentityEmail emailIdentity, ILoggingService loggingService, ILogService logService, IHttpRequestHelper httpRequestHelper, ILogger<UsersLogsController> logger) : base(httpRequestHelper, logger)
+        public UsersLogsController(IUserHandler userService, IIdentityEmail emailIdentity, ILogService loggingService, ILogService logService, IHttpRequestHelper httpRequestHelper, ILogger<UsersLogsController> logger) : base(httpRequestHelper, logger)
         {
             _userService = userService;
-            _userModelFactory = userModelFactory;
             _emailIdentity = emailIdentity;
             _loggingService = loggingService;
             _logService = logService;

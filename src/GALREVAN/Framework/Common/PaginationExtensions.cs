@@ -1,0 +1,33 @@
+using GALREVAN.Framework.Models;
+using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
+
+namespace GALREVAN.Framework.Common;
+
+/// <summary>
+/// Reads pages of a query, and maps objects onto another type by their properties of the same name.
+/// </summary>
+public static class PaginationExtensions
+{
+    /// <summary>Copies the properties that both types share into a new TDest.</summary>
+    public static TDest AutoMap<TDest>(this object source) =>
+        JsonConvert.DeserializeObject<TDest>(JsonConvert.SerializeObject(source));
+
+    /// <summary>The same page with each item mapped onto TDest.</summary>
+    public static Pagination<TDest> AutoMap<TSource, TDest>(this Pagination<TSource> page) => new()
+    {
+        Content = page.Content.Select(x => x.AutoMap<TDest>()).ToList(),
+        TotalRecords = page.TotalRecords,
+        CurrentPage = page.CurrentPage,
+        PageSize = page.PageSize
+    };
+
+    /// <summary>The asked page of an ordered query, counted from 1.</summary>
+    public static async Task<Pagination<T>> ToPaginationAsync<T>(this IQueryable<T> query, int page, int size) => new()
+    {
+        Content = await query.Skip((page - 1) * size).Take(size).ToListAsync(),
+        TotalRecords = await query.CountAsync(),
+        CurrentPage = page,
+        PageSize = size
+    };
+}
