@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
@@ -22,25 +23,21 @@ public class UsersApiTests : IClassFixture<ApiFactory>
         _client = api.Client(_me, _app, All);
     }
 
-    private static async Task<JsonElement> Send(HttpClient client, HttpMethod method, string url, object body = null,
-                                                System.Net.HttpStatusCode status = OK, Guid? appId = null)
+    private async Task<JsonElement> Send(HttpMethod method, string url, object body = null, HttpStatusCode status = OK,
+                                         Guid? appId = null, HttpClient client = null)
     {
         var request = new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) };
         if (appId != null) request.Headers.Add("X-ApplicationId", appId.ToString());
-        var response = await client.SendAsync(request);
+        var response = await (client ?? _client).SendAsync(request);
         var text = await response.Content.ReadAsStringAsync();
         Assert.True(status == response.StatusCode, $"{method} {url}: {(int)response.StatusCode} {text}");
         return text != "" && JsonDocument.Parse(text).RootElement.TryGetProperty("data", out var data) ? data : default;
     }
 
-    private Task<JsonElement> Send(HttpMethod method, string url, object body = null,
-                                   System.Net.HttpStatusCode status = OK, Guid? appId = null) =>
-        Send(_client, method, url, body, status, appId);
-
     private Task<JsonElement> Read(string url, object body = null, Guid? appId = null) => Send(Get, url, body, appId: appId);
 
-    private async Task<string> Create(string userName, int? type = null, Guid? appId = null, string password = "pw") =>
-        (await Send(Post, "v1/users", new { userName, email = userName + "@example.com", type, password }, appId: appId))
+    private async Task<string> Create(string userName, int? type = null, Guid? appId = null) =>
+        (await Send(Post, "v1/users", new { userName, email = userName + "@example.com", type, password = "old" }, appId: appId))
         .GetProperty("id").GetString();
 
     private static string Join(JsonElement list, string property) =>
@@ -64,7 +61,7 @@ public class UsersApiTests : IClassFixture<ApiFactory>
 
         await Send(Put, "v1/users/" + id, new { name = "Ann B" });
         await Send(Put, $"v1/users/{id}/lock", true);
-        var anonymous = await Send(_api.CreateClient(), Get, "v1/users/byid/" + id);
+        var anonymous = await Send(Get, "v1/users/byid/" + id, client: _api.CreateClient());
         Assert.Equal(("Ann B", false, JsonValueKind.Null), (anonymous.GetProperty("name").GetString(),
             anonymous.GetProperty("isActive").GetBoolean(), anonymous.GetProperty("passwordSalt").ValueKind));
         Assert.Contains(name, Join(await Read("v1/users/alluser"), "userName"));
@@ -81,7 +78,7 @@ public class UsersApiTests : IClassFixture<ApiFactory>
     public async Task PasswordsAreSetCheckedAndRecovered()
     {
         var name = "p" + _app.ToString("N")[..8];
-        var id = await Create(name, password: "old");
+        var id = await Create(name);
         await Send(Put, $"v1/users/{id}/password", new { newPassword = " ", confirmPassword = " " }, BadRequest);
         await Send(Put, $"v1/users/{id}/password", new { newPassword = "a", confirmPassword = "b" }, BadRequest);
         await Send(Put, $"v1/users/{id}/password", new { newPassword = "new", confirmPassword = "new" });
@@ -125,9 +122,9 @@ public class UsersApiTests : IClassFixture<ApiFactory>
     {
         var id = await Create("g");
         var password = new { newPassword = "a", confirmPassword = "a" };
-        await Send(_api.CreateClient(), Get, "v1/users", status: Unauthorized);
-        await Send(_api.CreateClient(), Put, $"v1/users/{id}/password", password, Unauthorized);
-        await Send(_api.Client(_me, _app, "USER_VIEW"), Put, $"v1/users/{id}/password", password, Forbidden);
+        await Send(Get, "v1/users", status: Unauthorized, client: _api.CreateClient());
+        await Send(Put, $"v1/users/{id}/password", password, Unauthorized, client: _api.CreateClient());
+        await Send(Put, $"v1/users/{id}/password", password, Forbidden, client: _api.Client(_me, _app, "USER_VIEW"));
     }
 
     [Fact]
@@ -147,7 +144,7 @@ public class UsersApiTests : IClassFixture<ApiFactory>
     public async Task UserLogsAreScopedToTheAskedUserAndApplication()
     {
         Guid other = Guid.NewGuid(), elsewhere = Guid.NewGuid();
-        await Send(_api.Client(other, _app, All), Get, "v1/users/o/IsAvailable");
+        await Send(Get, "v1/users/o/IsAvailable", client: _api.Client(other, _app, All));
         await Read("v1/users/m/IsAvailable", appId: elsewhere);
         Assert.Equal("GET /v1/users/o/IsAvailable 200", Join((await Read($"v1/users/{other}/logs", new { })).GetProperty("content"), "message"));
         Assert.Equal("GET /v1/users/m/IsAvailable 200",
