@@ -52,7 +52,8 @@ public class UserHandler : IUserHandler
             return new Response(Code.BadRequest, "OldPasswordIncorrect");
         }
 
-        return await ChangePasswordAsync(id, newPassword, applicationId);
+        SetPassword(user, newPassword);
+        return await SaveAsync(new ResponseUpdate(id));
     }
 
     public Task<string> GetUserNameAsync(Guid applicationId, Guid id) =>
