@@ -21,7 +21,6 @@ builder.Services.AddAuthentication("Bearer").AddJwtBearer(options =>
         IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(settings["Jwt:Key"]))
     };
 });
-builder.Services.AddAuthorization();
 builder.Services.AddDbContext<IdmDbContext>(options => options.UseSqlite(settings.GetConnectionString("Identity")));
 builder.Services.AddScoped<IHttpRequestHelper, HttpRequestHelper>();
 builder.Services.AddScoped<ILogService, LogService>();

@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the sign-in service, which is not rebuilt: prints an HS256 JWT signed with the key in
 src/appsettings.json, for a local run.
-Usage: stubs/token.py USER_ID APP_ID [PERMISSION ...]  (e.g. USER_VIEW USER_CREATE USER_UPDATE USER_DELETE)"""
+Usage: stubs/token.py USER_ID APP_ID [PERMISSION ...]"""
 import base64, hashlib, hmac, json, os, sys, time
 
 jwt = json.load(open(os.path.join(os.path.dirname(__file__), "..", "src", "appsettings.json")))["Jwt"]

@@ -8,8 +8,7 @@ using Microsoft.IdentityModel.Tokens;
 namespace GALREVAN.Identity.Tests;
 
 /// <summary>
-/// The real Program in process, on a temporary SQLite file and mail pickup folder, with a signing key
-/// of the tests' own.
+/// The real Program on a temporary SQLite file and mail folder, with a signing key of its own.
 /// </summary>
 public class ApiFactory : WebApplicationFactory<Program>
 {

@@ -26,7 +26,7 @@ public class UsersApiTests : IClassFixture<ApiFactory>
     private async Task<JsonElement> Send(HttpMethod method, string url, object body = null, HttpStatusCode status = OK,
                                          Guid? appId = null, HttpClient client = null)
     {
-        var request = new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) };
+        var request = new HttpRequestMessage(method, url) { Content = body as HttpContent ?? (body == null ? null : JsonContent.Create(body)) };
         if (appId != null) request.Headers.Add("X-ApplicationId", appId.ToString());
         var response = await (client ?? _client).SendAsync(request);
         var text = await response.Content.ReadAsStringAsync();
@@ -34,7 +34,7 @@ public class UsersApiTests : IClassFixture<ApiFactory>
         return text != "" && JsonDocument.Parse(text).RootElement.TryGetProperty("data", out var data) ? data : default;
     }
 
-    private Task<JsonElement> Read(string url, object body = null, Guid? appId = null) => Send(Get, url, body, appId: appId);
+    private Task<JsonElement> Read(string url, Guid? appId = null) => Send(Get, url, appId: appId);
 
     private async Task<string> Create(string userName, int? type = null, Guid? appId = null) =>
         (await Send(Post, "v1/users", new { userName, email = userName + "@example.com", type, password = "old" }, appId: appId))
@@ -54,7 +54,10 @@ public class UsersApiTests : IClassFixture<ApiFactory>
         var id = created.GetProperty("id").GetString();
 
         foreach (var key in new[] { id, name, name + "@example.com" })
-            Assert.Equal(id, (await Read("v1/users/" + key)).GetProperty("id").GetString());
+        {
+            var found = await Read("v1/users/" + key);
+            Assert.Equal((id, JsonValueKind.Null), (found.GetProperty("id").GetString(), found.GetProperty("password").ValueKind));
+        }
         Assert.False((await Read($"v1/users/{name}/IsAvailable")).GetBoolean());
         Assert.True((await Read($"v1/users/{name}x/IsAvailable")).GetBoolean());
         Assert.False((await Read($"v1/users/{name}@example.com/EmailIsAvailable")).GetBoolean());
@@ -82,9 +85,8 @@ public class UsersApiTests : IClassFixture<ApiFactory>
         await Send(Put, $"v1/users/{id}/password", new { newPassword = " ", confirmPassword = " " }, BadRequest);
         await Send(Put, $"v1/users/{id}/password", new { newPassword = "a", confirmPassword = "b" }, BadRequest);
         await Send(Put, $"v1/users/{id}/password", new { newPassword = "new", confirmPassword = "new" });
-        await Send(Put, $"v1/users/{id}/changepassword?oldPassword=old&password=x", status: BadRequest);
-        await Send(Put, $"v1/users/{id}/changepassword?oldPassword=new&password=x");
-        await Send(Put, $"v1/users/{id}/changepassword?oldPassword=new&password=y", status: BadRequest);
+        foreach (var (old, status) in new[] { ("old", BadRequest), ("new", OK), ("new", BadRequest) })
+            await Send(Put, $"v1/users/{id}/changepassword", new FormUrlEncodedContent(new Dictionary<string, string> { ["oldPassword"] = old, ["password"] = "x" }), status);
 
         await Send(Post, $"v1/users/{id}/password?language=en");
         Assert.Contains(_api.Mails(name + "@example.com"), m => m.Contains("Subject: Recover your password"));
@@ -133,10 +135,10 @@ public class UsersApiTests : IClassFixture<ApiFactory>
         await Read("v1/users/x/IsAvailable");
         await Read("v1/users/y/IsAvailable", appId: Guid.NewGuid());
         await Read("v1/users/z/IsAvailable");
-        var page = await Read($"v1/users/{_me}/logs", new { currentPage = 1, pageSize = 2 });
+        var page = await Read($"v1/users/{_me}/logs?currentPage=1&pageSize=2");
         Assert.Equal(("GET /v1/users/z/IsAvailable 200,GET /v1/users/x/IsAvailable 200", 2),
             (Join(page.GetProperty("content"), "message"), page.GetProperty("totalRecords").GetInt32()));
-        page = await Read($"api/v1/users/{_me}/logs", new { currentPage = 2, pageSize = 2 });
+        page = await Read($"api/v1/users/{_me}/logs?currentPage=2&pageSize=2");
         Assert.Equal("GET /v1/users/x/IsAvailable 200", Join(page.GetProperty("content"), "message"));
     }
 
@@ -146,8 +148,8 @@ public class UsersApiTests : IClassFixture<ApiFactory>
         Guid other = Guid.NewGuid(), elsewhere = Guid.NewGuid();
         await Send(Get, "v1/users/o/IsAvailable", client: _api.Client(other, _app, All));
         await Read("v1/users/m/IsAvailable", appId: elsewhere);
-        Assert.Equal("GET /v1/users/o/IsAvailable 200", Join((await Read($"v1/users/{other}/logs", new { })).GetProperty("content"), "message"));
+        Assert.Equal("GET /v1/users/o/IsAvailable 200", Join((await Read($"v1/users/{other}/logs")).GetProperty("content"), "message"));
         Assert.Equal("GET /v1/users/m/IsAvailable 200",
-            Join((await Read($"v1/users/{_me}/logs", new { }, elsewhere)).GetProperty("content"), "message"));
+            Join((await Read($"v1/users/{_me}/logs", elsewhere)).GetProperty("content"), "message"));
     }
 }

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 namespace GALREVAN.Framework.Common;
 
 /// <summary>
-/// Reads pages of a query, and maps objects onto another type by their properties of the same name.
+/// Pages of a query, and mapping onto another type by property names.
 /// </summary>
 public static class PaginationExtensions
 {

@@ -71,7 +71,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         public async Task<IActionResult> GetFilterAsync([FromQuery] int page = 1,
                                                         [FromQuery] int size = 20,
                                                         [FromQuery] string filter = "{}",
-                                                        [FromQuery] string sort = "")
+                                                        [FromQuery] string sort = null)
         {
             return await ExecuteFunction(async (user, appId) =>
             {
@@ -228,8 +228,8 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         [Route("{id}/changepassword")]
         [PermissionJWT(AppFunctionModel.UserUpdate)]
         public async Task<IActionResult> ChangePasswordAsync2(Guid id,
-                                                              [FromQuery] string oldPassword,
-                                                              [FromQuery] string password)
+                                                              [FromForm] string oldPassword,
+                                                              [FromForm] string password)
         {
             return await ExecuteFunction(async (u, appId) =>
             {
@@ -327,15 +327,15 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
             {
                 if (Guid.TryParse(id, out var tempid))
                 {
-                    return await _userHandler.FindAsync(tempid);
+                    return HidePassword(await _userHandler.FindAsync(tempid));
                 }
 
                 if (Utils.IsEmail(id))
                 {
-                    return await _userHandler.FindByEmailAsync(appId ?? user.ApplicationId, id);
+                    return HidePassword(await _userHandler.FindByEmailAsync(appId ?? user.ApplicationId, id));
                 }
 
-                return await _userHandler.FindByUserNameAsync(appId ?? user.ApplicationId, id);
+                return HidePassword(await _userHandler.FindByUserNameAsync(appId ?? user.ApplicationId, id));
             });
         }
 
@@ -484,6 +484,22 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
                 await FlushCacheAuthenticationAsync(name);
                 return result;
             });
+        }
+
+        /// <summary>
+        /// Clears the password hash and salt of a found user.
+        /// </summary>
+        /// <param name="response">The response object.</param>
+        /// <returns>The same response.</returns>
+        private static Response HidePassword(Response response)
+        {
+            if (response is ResponseObject<UserPasswordModel> user && user.Data != null)
+            {
+                user.Data.Password = null;
+                user.Data.PasswordSalt = null;
+            }
+
+            return response;
         }
 
         /// <summary>

@@ -44,16 +44,16 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         /// <param name="model">Query parameters</param>
         [HttpGet("{id:guid}/logs")]
         [ProducesResponseType(typeof(Pagination<LogEventDocument>), 200)]
-        public virtual async Task<IActionResult> GetUserLogs(Guid id, [FromBody] LogQueryModel model)
+        public virtual async Task<IActionResult> GetUserLogs(Guid id, [FromQuery] LogQueryModel model)
         {
             // ExecuteFunction supplies the calling user and an optional application id; its result
             // is returned as-is.
             var result = await ExecuteFunction(async (RequestUser actor, Guid? appId) =>
             {
                 // An explicit application id wins; otherwise the query is scoped to the caller's
-                // own application, overwriting any value the client put in the body.
+                // own application, overwriting any value the client put in the query.
                 model.ApplicationId = appId ?? actor.ApplicationId;
-                // The route id always replaces any user filter in the body, so one request reads
+                // The route id always replaces any user filter in the query, so one request reads
                 // one user's logs only.
                 model.UserId = id.ToString();
                 // The caller is passed on so the log service receives the caller along with the
