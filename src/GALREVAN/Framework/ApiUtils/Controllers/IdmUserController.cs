@@ -453,13 +453,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
             return await ExecuteFunction(async u =>
             {
                 var response = await _userHandler.FindAsync(id);
-                if (response is ResponseObject<UserPasswordModel> user && user.Data != null)
-                {
-                    user.Data.Password = null;
-                    user.Data.PasswordSalt = null;
-                }
-
-                return response;
+                return HidePassword(response);
             });
         }
 
