@@ -227,9 +227,9 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         [HttpPut]
         [Route("{id}/changepassword")]
         [PermissionJWT(AppFunctionModel.UserUpdate)]
-        public async Task<IActionResult> ChangePasswordAsync2(Guid id,
-                                                              [FromForm] string oldPassword,
-                                                              [FromForm] string password)
+        public async Task<IActionResult> ChangePasswordAsync(Guid id,
+                                                             [FromForm] string oldPassword,
+                                                             [FromForm] string password)
         {
             return await ExecuteFunction(async (u, appId) =>
             {
@@ -296,12 +296,12 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         {
             return await ExecuteFunction(async (u, appId) =>
             {
-                var appId2 = appId ?? u.ApplicationId;
-                var result = await _userHandler.DeleteRangeAsync(appId2, listIds);
-                var lst = await _userHandler.GetUserNameAsync(appId2, listIds);
-                if (lst != null)
+                var applicationId = appId ?? u.ApplicationId;
+                var result = await _userHandler.DeleteRangeAsync(applicationId, listIds);
+                var names = await _userHandler.GetUserNameAsync(applicationId, listIds);
+                if (names != null)
                 {
-                    foreach (var name in lst)
+                    foreach (var name in names)
                     {
                         await FlushCacheAuthenticationAsync(name);
                     }
@@ -325,9 +325,9 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         {
             return await ExecuteFunction<Response>(async (user, appId) =>
             {
-                if (Guid.TryParse(id, out var tempid))
+                if (Guid.TryParse(id, out var userId))
                 {
-                    return HidePassword(await _userHandler.FindAsync(tempid));
+                    return HidePassword(await _userHandler.FindAsync(userId));
                 }
 
                 if (Utils.IsEmail(id))
