@@ -110,8 +110,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
             return await ExecuteFunction(async u =>
             {
                 var appId = applicationId ?? u.ApplicationId;
-                var res = await _userRepository.GetAllAsync(appId);
-                return res;
+                return await _userRepository.GetAllAsync(appId);
             });
         }
 
@@ -134,8 +133,8 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
                     model.Type = UserConstants.IsUser;
                 }
 
-                var userResponse = await _userHandler.CreateAsync(model, appId ?? u.ApplicationId);
-                if (!(userResponse as ResponseObject<UserPasswordModel> is ResponseObject<UserPasswordModel> user) ||
+                var userResponse = await _userHandler.CreateAsync(model, applicationId);
+                if (!(userResponse is ResponseObject<UserPasswordModel> user) ||
                     user.Data == null)
                 {
                     throw new NullReferenceException("UserNotFound");
@@ -144,7 +143,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
                 var result = user.Data;
                 try
                 {
-                    var response = await _emailIdentity.SendRecoverPasswordEmail(applicationId.ToString(), result, "vn");
+                    await _emailIdentity.SendRecoverPasswordEmail(applicationId.ToString(), result, "vn");
                 }
                 catch
                 {
@@ -203,14 +202,14 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
             return await ExecuteFunction(async (u, appId) =>
             {
                 var response = await _userHandler.FindAsync(id);
-                if (!(response as ResponseObject<UserPasswordModel> is ResponseObject<UserPasswordModel> user) ||
+                if (!(response is ResponseObject<UserPasswordModel> user) ||
                     user.Data == null)
                 {
                     throw new NullReferenceException("UserNotFound");
                 }
 
                 var result = user.Data;
-                var isSend = await _emailIdentity.SendRecoverPasswordEmail(appId == null ? result.ApplicationId.ToString() : appId.ToString(), result, language);
+                await _emailIdentity.SendRecoverPasswordEmail(appId == null ? result.ApplicationId.ToString() : appId.ToString(), result, language);
                 return new Response(Code.OK, "RecoverPasswordSucess");
             });
         }
@@ -256,8 +255,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         {
             return await ExecuteFunction(async (u, appId) =>
             {
-                var response = await _userHandler.UpdateAsync(id, model, appId ?? u.ApplicationId);
-                return response;
+                return await _userHandler.UpdateAsync(id, model, appId ?? u.ApplicationId);
             });
         }
 
@@ -353,8 +351,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         {
             return await ExecuteFunction(async (u, appId) =>
             {
-                var res = await _userHandler.CheckUsernameAvailability(username, appId);
-                return res;
+                return await _userHandler.CheckUsernameAvailability(username, appId);
             });
         }
 
@@ -372,8 +369,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         {
             return await ExecuteFunction(async (u, appId) =>
             {
-                var res = await _userHandler.CheckEmailAvailability(email, appId);
-                return res;
+                return await _userHandler.CheckEmailAvailability(email, appId);
             });
         }
 
@@ -392,8 +388,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
             return await ExecuteFunction(async (u, applicationId) =>
             {
                 var appId = applicationId ?? u.ApplicationId;
-                var response = await _userHandler.GetDetail(id, appId);
-                return response;
+                return await _userHandler.GetDetail(id, appId);
             });
         }
 
@@ -414,7 +409,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
             {
                 var result = await _rightMapUserHandler.UpdateSystemRightMapAppsAsync(id, request.ListApplicationId,
                     request.ListRightId);
-                var resultRole = await _userMapRoleHandler.UpdateSystemRoleMapAppsAsync(id, request.ListApplicationId,
+                await _userMapRoleHandler.UpdateSystemRoleMapAppsAsync(id, request.ListApplicationId,
                     request.ListRoleId);
                 return result;
             });
@@ -433,8 +428,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         {
             return await ExecuteFunction(async u =>
             {
-                var response = await _userHandler.GetAllAsync();
-                return response;
+                return await _userHandler.GetAllAsync();
             });
         }
 
@@ -452,8 +446,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         {
             return await ExecuteFunction(async u =>
             {
-                var response = await _userHandler.FindAsync(id);
-                return HidePassword(response);
+                return HidePassword(await _userHandler.FindAsync(id));
             });
         }
 

@@ -48,7 +48,7 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
         {
             // ExecuteFunction supplies the calling user and an optional application id; its result
             // is returned as-is.
-            var result = await ExecuteFunction(async (RequestUser actor, Guid? appId) =>
+            return await ExecuteFunction(async (RequestUser actor, Guid? appId) =>
             {
                 // An explicit application id wins; otherwise the query is scoped to the caller's
                 // own application, overwriting any value the client put in the query.
@@ -58,10 +58,8 @@ namespace GALREVAN.Framework.ApiUtils.Controllers
                 model.UserId = id.ToString();
                 // The caller is passed on so the log service receives the caller along with the
                 // query.
-                var items = await _logService.GetAllAsync(model, actor);
-                return items;
+                return await _logService.GetAllAsync(model, actor);
             });
-            return result;
         }
     }
 }
