@@ -14,13 +14,8 @@ public static class PaginationExtensions
         JsonConvert.DeserializeObject<TDest>(JsonConvert.SerializeObject(source));
 
     /// <summary>The same page with each item mapped onto TDest.</summary>
-    public static Pagination<TDest> AutoMap<TSource, TDest>(this Pagination<TSource> page) => new()
-    {
-        Content = page.Content.Select(x => x.AutoMap<TDest>()).ToList(),
-        TotalRecords = page.TotalRecords,
-        CurrentPage = page.CurrentPage,
-        PageSize = page.PageSize
-    };
+    public static Pagination<TDest> AutoMap<TSource, TDest>(this Pagination<TSource> page) =>
+        page.AutoMap<Pagination<TDest>>();
 
     /// <summary>The asked page of an ordered query, counted from 1.</summary>
     public static async Task<Pagination<T>> ToPaginationAsync<T>(this IQueryable<T> query, int page, int size) => new()
